@@ -1,0 +1,12 @@
+using Autofac;
+
+namespace Plugin.Sdk.Wpf;
+public static class PluginContext
+{
+    public static IContainer Container { get; private set; }
+
+    public static void SetContainer(IContainer сontainer)
+    {
+        Container = сontainer;
+    }
+}

@@ -1,0 +1,6 @@
+namespace TerminalService.Sdk.Models.Terminals
+{
+    public class EmptyTaskPayload
+    {
+    }
+}
