@@ -170,6 +170,7 @@ namespace TerminalService.Sdk.Services
         {
             var response = await _terminalClient.ConnectAsync(await GetAttributesAsync(), cancellationToken, forced);
             TerminalInfoHelper.SetTerminalInfo(_appCache, response, _logger);
+            RunInProcessTasks(response);
 
             if (!string.IsNullOrWhiteSpace(response?.Config?.Key))
             {
