@@ -1,5 +1,6 @@
 // Stand-in for the cloud terminal service: serves the routes that TerminalService.Sdk's TerminalClient calls,
 // keeps everything in memory (CloudState) and pushes tasks and configs to the terminals over RabbitMQ.
+// The same app is the Sentry stand-in (SentryEndpoint.cs).
 // Start: dotnet stubs/TerminalService.Cloud/bin/Debug/net10.0/TerminalService.Cloud.dll --urls http://localhost:5195
 using System;
 using System.Collections.Generic;
@@ -15,6 +16,7 @@ var builder = WebApplication.CreateBuilder(args);
 var app = builder.Build();
 var state = new CloudState(app.Configuration["RabbitHost"] ?? "localhost");
 var api = app.MapGroup("/api/v1");
+app.MapSentry();
 
 api.MapPost("/terminals/connect", async context =>
 {

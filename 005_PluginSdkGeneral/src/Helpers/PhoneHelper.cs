@@ -9,7 +9,7 @@ namespace Plugin.Sdk.Helpers;
 
 public static class PhoneHelper
 {
-    public static string NormalizePhoneDigits(string value)
+    public static string NormalizePhoneDigits(this string value)
     {
         if (string.IsNullOrEmpty(value))
         {
@@ -29,7 +29,7 @@ public static class PhoneHelper
     {
         var regionInfo = new RegionInfo(uICulture.Name);
         var callingCode = Countries.FirstOrDefault(item => item.Iso2.Equals(regionInfo.TwoLetterISORegionName, StringComparison.OrdinalIgnoreCase));
-        return callingCode?.CallingCode ?? "1";
+        return callingCode.CallingCode ?? "1";
     }
 
     public static CountryPhoneEntry[] Countries { get; } = CountryPhoneCatalog.All;

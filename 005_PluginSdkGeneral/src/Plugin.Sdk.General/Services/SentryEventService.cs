@@ -33,24 +33,6 @@ public sealed class SentryEventService : ISentryEventService
             BackgroundWorker = null,
             MaxQueueItems = 1000,
 
-            // Сразу после формирования события — чистим всё лишнее
-            BeforeSend = @event =>
-            {
-                // 1) Контексты (runtime, os, и т. п.)
-                @event.Contexts.Clear();
-
-                // 2) Все «платформенные» поля
-                @event.Modules.Clear();
-                @event.Platform = null;
-                @event.Logger = null;
-                @event.ServerName = null;
-                @event.Environment = null;
-
-                // 3) HTTP-запрос (если вдруг ставится автоматически)
-                @event.Request = null;
-
-                return @event;
-            },
             SendDefaultPii = true,
             StackTraceMode = StackTraceMode.Enhanced,
             MaxBreadcrumbs = 0,                           // не сохранять breadcrumbs
@@ -59,6 +41,25 @@ public sealed class SentryEventService : ISentryEventService
             Environment = LoggerHelpers.PrettifyEnvironment(_constantsService.ReleaseType),
             Release = _constantsService.ReleaseVersion,
         };
+
+        // Сразу после формирования события — чистим всё лишнее
+        options.SetBeforeSend(@event =>
+        {
+            // 1) Контексты (runtime, os, и т. п.)
+            @event.Contexts.Clear();
+
+            // 2) Все «платформенные» поля
+            @event.Modules.Clear();
+            @event.Platform = null;
+            @event.Logger = null;
+            @event.ServerName = null;
+            @event.Environment = null;
+
+            // 3) HTTP-запрос (если вдруг ставится автоматически)
+            @event.Request = null;
+
+            return @event;
+        });
 
         _sentryClient = new SentryClient(options);
     }
@@ -86,7 +87,7 @@ public sealed class SentryEventService : ISentryEventService
 
             if (!string.IsNullOrWhiteSpace(restaurantName))
             {
-                @event.User = new User { Username = restaurantName };
+                @event.User = new SentryUser { Username = restaurantName };
             }
 
             var id = _sentryClient.CaptureEvent(@event);

@@ -293,7 +293,7 @@ public static class ContainerBuilderExtensions
             .SingleInstance()
             .PreserveExistingDefaults();
 
-        builder.Register(_ => new OrgStructureContextAttributeKeys())
+        builder.Register(_ => new OrgStructureContextAttributeKeys(Array.Empty<string>()))
             .AsSelf().SingleInstance();
 
         builder.RegisterType<OrgStructureClient>().As<IOrgStructureClient>().SingleInstance();
