@@ -38,4 +38,12 @@ namespace TerminalMonitoring.Sdk.Models
 
         public TimeSpan[] FailureSendDelays { get; set; }
     }
+
+    /// <summary>Диагностическая запись: что проверено и что получено (строка списка в диалоге диагностики)</summary>
+    public class DiagnosticItem
+    {
+        public string Name { get; set; }
+
+        public string Value { get; set; }
+    }
 }

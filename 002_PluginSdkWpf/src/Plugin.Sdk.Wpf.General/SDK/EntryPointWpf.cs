@@ -33,6 +33,7 @@ public abstract class EntryPointWpf<TFrontPlugin, TGeneralConstantsService> : Ba
             .SetReactiveLifetimeScope();
 
         Application.Current.Initialize();
+        Application.Current.Dispatcher.Invoke(() => container.Resolve<Plugin.Sdk.Wpf.Services.ResourceService>().SetTheme(Application.Current.Resources));
 
         // Логируем конфигурацию мониторов при старте
         LogMonitorConfiguration(container.Resolve<Serilog.ILogger>());

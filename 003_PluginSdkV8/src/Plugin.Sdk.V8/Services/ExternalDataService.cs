@@ -488,7 +488,7 @@ namespace Plugin.Sdk.Services
             }
             
             public string Value { get; }
-            public DateTime CreatedAt { get; }
+            public DateTime CreatedAt { get; set; }
             public DateTime LastAccessedAt { get; set; }
             public TimeSpan Expiration { get; set; }
             public bool UseSlidingExpiration { get; set; }

@@ -24,7 +24,7 @@ public partial class AppRouter : IViewFor<AppRouterScreen>
             this.OneWayBind(ViewModel, x => x.Router, x => x.RoutedViewHost.Router)
                 .DisposeWith(disposables);
 
-            if (options.KeyDownEvent is KeyDownEventTypes.ByFoAlways)
+            if (options.KeyDownEvent is Enums.KeyDownEventHandle.ByFoAlways)
             {
                 notifyService.CreateKeyDownEvent(this)
                     .DisposeWith(disposables);

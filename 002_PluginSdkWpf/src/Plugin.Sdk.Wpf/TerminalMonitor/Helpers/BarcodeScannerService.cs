@@ -43,6 +43,7 @@ namespace Plugin.Sdk.Wpf.Helpers
               .FromEventPattern<KeyEventHandler, KeyEventArgs>(
                 h => view.KeyDown += h,
                 h => view.KeyDown -= h)
+              .Do(e => View_KeyDown(e.Sender, e.EventArgs))
               .Select(e => (e.EventArgs.Key, e.EventArgs.KeyboardDevice?.Modifiers ?? ModifierKeys.None))
               .Subscribe(_keyAdded));
         }
@@ -74,6 +75,7 @@ namespace Plugin.Sdk.Wpf.Helpers
                         }
 
                         Log.Information("Barcode scanned: {Barcode}", _barcode);
+                        _scanned.OnNext(_barcode);
                     }
                 }
                 finally
