@@ -16,7 +16,7 @@ namespace Plugin.Sdk.Tests.TerminalServiceSdk
         public async Task Connect_RegistersTerminal_HandsConfig_AndOpensQueue()
         {
             var (service, cache, configuration) = CreateTerminalService(UniqueKey("connect"),
-                attributes: new Dictionary<string, object> { ["Test.Restaurant"] = "Central" });
+                attributes: new Dictionary<string, object> { ["Test.Missing"] = null, ["Test.Restaurant"] = "Central" });
 
             var first = await service.ConnectAsync();
             Assert.True(service.IsConnected);
@@ -26,6 +26,7 @@ namespace Plugin.Sdk.Tests.TerminalServiceSdk
 
             var attributes = await service.GetAttributesAsync();
             Assert.Contains(attributes, item => item.Key == "Test.Restaurant" && item.Value == "Central");
+            Assert.DoesNotContain(attributes, item => item.Key == "Test.Missing");
             Assert.Contains(attributes, item => item.Key == "Device.DeviceGuid" && item.Value == configuration.DeviceGuid.ToString());
 
             // Конфигурация из ответа подключения уходит подписчикам

@@ -506,7 +506,7 @@ namespace TerminalService.Sdk.Services
 
                 foreach (var attribute in _configuration.Attributes)
                 {
-                    result.TryAdd(attribute.Key, attribute.Value.ToString());
+                    result.TryAdd(attribute.Key, attribute.Value?.ToString());
                 }
             }
             catch (Exception ex)
