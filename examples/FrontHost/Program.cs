@@ -72,8 +72,22 @@ namespace FrontHost
                 }
                 else
                 {
-                    Console.WriteLine("[Host] Плагин работает, Enter — остановить");
-                    Console.ReadLine();
+                    // Меню плагинов iikoFront: номер кнопки — нажать её, пустая строка — остановить плагин
+                    var menu = operations.PluginsMenu.ToList();
+                    for (var i = 0; i < menu.Count; i++)
+                    {
+                        Console.WriteLine($"[Host] Меню плагинов, {i + 1}: {menu[i].Key}");
+                    }
+
+                    Console.WriteLine("[Host] Плагин работает, номер кнопки меню — нажать, Enter — остановить");
+                    string line;
+                    while (!string.IsNullOrEmpty(line = Console.ReadLine()))
+                    {
+                        if (int.TryParse(line, out var number) && number >= 1 && number <= menu.Count)
+                        {
+                            menu[number - 1].Value();
+                        }
+                    }
                 }
 
                 Console.WriteLine($"[Host] Зарегистрировано платёжных систем: {operations.PaymentProcessors.Count}, обработчиков чеков: {operations.ChequeTaskProcessors.Count}");

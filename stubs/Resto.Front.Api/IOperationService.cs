@@ -91,6 +91,15 @@ namespace Resto.Front.Api
 
         #endregion
 
+        #region Plugins menu
+
+        /// <summary>
+        /// Добавляет кнопку в меню плагинов iikoFront до освобождения результата.
+        /// </summary>
+        IDisposable AddButtonToPluginsMenu(string caption, Action callback);
+
+        #endregion
+
         #region External operations
 
         /// <summary>

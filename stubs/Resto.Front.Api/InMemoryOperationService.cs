@@ -45,6 +45,7 @@ namespace Resto.Front.Api
         private readonly List<IPaymentProcessor> _paymentProcessors = new List<IPaymentProcessor>();
         private readonly List<IChequeTaskProcessor> _chequeTaskProcessors = new List<IChequeTaskProcessor>();
         private readonly List<ExternalOperation> _externalOperations = new List<ExternalOperation>();
+        private readonly Dictionary<string, Action> _pluginsMenu = new Dictionary<string, Action>();
         #endregion
 
         public InMemoryOperationService(Restaurant hostRestaurant, Terminal hostTerminal, TerminalsGroup hostTerminalsGroup, string pluginName, int licenseModuleId)
@@ -78,6 +79,14 @@ namespace Resto.Front.Api
         public IReadOnlyList<IChequeTaskProcessor> ChequeTaskProcessors
         {
             get { lock (_sync) return _chequeTaskProcessors.ToList(); }
+        }
+
+        /// <summary>
+        /// Кнопки меню плагинов: подпись и действие по нажатию.
+        /// </summary>
+        public IReadOnlyDictionary<string, Action> PluginsMenu
+        {
+            get { lock (_sync) return _pluginsMenu.ToDictionary(item => item.Key, item => item.Value); }
         }
 
         /// <summary>
@@ -232,6 +241,12 @@ namespace Resto.Front.Api
         {
             lock (_sync) _chequeTaskProcessors.Add(chequeTaskProcessor);
             return Disposable.Create(() => { lock (_sync) _chequeTaskProcessors.Remove(chequeTaskProcessor); });
+        }
+
+        public IDisposable AddButtonToPluginsMenu(string caption, Action callback)
+        {
+            lock (_sync) _pluginsMenu.Add(caption, callback);
+            return Disposable.Create(() => { lock (_sync) _pluginsMenu.Remove(caption); });
         }
 
         public IDisposable RegisterExternalOperation(string serviceName, string operationName, ExternalOperationHandler handler)

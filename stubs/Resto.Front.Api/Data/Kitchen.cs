@@ -1,4 +1,5 @@
-// Stand-in for iikoFront's kitchen orders (Resto.Front.Api.Data.Kitchen, API V8): the members the App reads.
+// Stand-in for iikoFront's kitchen orders (Resto.Front.Api.Data.Kitchen, API V8): the members the App reads,
+// with the classes the host's part fills.
 using System.Collections.Generic;
 
 namespace Resto.Front.Api.Data.Kitchen
@@ -24,5 +25,17 @@ namespace Resto.Front.Api.Data.Kitchen
     public interface IKitchenOrder
     {
         IReadOnlyList<IKitchenOrderItem> Items { get; }
+    }
+
+    public sealed class KitchenOrderItem : IKitchenOrderItem
+    {
+        public bool Deleted { get; set; }
+
+        public KitchenOrderItemProcessingStatus ProcessingStatus { get; set; }
+    }
+
+    public sealed class KitchenOrder : IKitchenOrder
+    {
+        public IReadOnlyList<IKitchenOrderItem> Items { get; set; }
     }
 }

@@ -15,7 +15,7 @@ namespace Plugin.Sdk.Tests.General
 {
     public class OrgStructureTests
     {
-        private static IContainer Start(GeneralTerminalInfo terminalInfo, Action<OrgStructureClient> fill)
+        internal static IContainer Start(GeneralTerminalInfo terminalInfo, Action<OrgStructureClient> fill)
         {
             var builder = GeneralFixtures.Builder(terminalInfo).RegisterOrgStructureComponents();
             builder.Register(_ => new OrgStructureContextAttributeKeys(new[] { "electronic_queue" })).AsSelf().SingleInstance();
