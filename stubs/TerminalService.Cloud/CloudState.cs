@@ -69,11 +69,7 @@ namespace TerminalService.Cloud
                 }
 
                 terminal.Components.Add(componentKey);
-                foreach (var attribute in attributes)
-                {
-                    terminal.Attributes[attribute.Key] = (attribute.Value, DateTimeOffset.UtcNow);
-                }
-
+                SetAttributes(terminal, attributes);
                 return terminal;
             }
         }
