@@ -1,5 +1,6 @@
 using System;
 using System.Reactive.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Plugin.Sdk.Attributes;
 using Plugin.Sdk.Interfaces;
@@ -18,6 +19,7 @@ public sealed class TerminalConnectionWorker : IWorker
 
     private readonly ITerminalService _terminalService;
     private readonly ILogger _logger;
+    private readonly SemaphoreSlim _connecting = new SemaphoreSlim(1, 1);
     private readonly IDisposable _subscription;
 
     public TerminalConnectionWorker(ITerminalService terminalService, ILogger logger)
@@ -31,26 +33,43 @@ public sealed class TerminalConnectionWorker : IWorker
             .Subscribe();
     }
 
-    private async Task ConnectAsync()
+    private async Task ConnectAsync(CancellationToken cancellationToken)
     {
-        if (_terminalService.IsMqConnectionOpen)
-        {
-            return;
-        }
-
+        await _connecting.WaitAsync();
         try
         {
-            await _terminalService.ConnectWithMqAsync();
+            if (!cancellationToken.IsCancellationRequested && !_terminalService.IsMqConnectionOpen)
+            {
+                await _terminalService.ConnectWithMqAsync(cancellationToken);
+            }
         }
         catch (Exception e)
         {
-            _logger.Warning(e, "[{ServiceName}] Не удалось подключиться к облаку: {ErrorMessage}", nameof(TerminalConnectionWorker), e.Message);
+            if (!cancellationToken.IsCancellationRequested)
+            {
+                _logger.Warning(e, "[{ServiceName}] Не удалось подключиться к облаку: {ErrorMessage}", nameof(TerminalConnectionWorker), e.Message);
+            }
+        }
+        finally
+        {
+            _connecting.Release();
         }
     }
 
+    /// <summary>
+    /// Отменяет подключение, дожидается, пока оно завершится, и отключает терминал от облака.
+    /// </summary>
     public void Dispose()
     {
         _subscription.Dispose();
-        _terminalService.Disconnect();
+        _connecting.Wait();
+        try
+        {
+            _terminalService.Disconnect();
+        }
+        finally
+        {
+            _connecting.Release();
+        }
     }
 }
