@@ -53,6 +53,12 @@ namespace Plugin.Sdk.Tests.TerminalServiceSdk
             Assert.Equal(new byte[] { 1, 2 }, fileSystem.ReadByteArray(file, 2));
             fileSystem.GetFileStream(file, out var stream);
             Assert.Equal(3, stream.Length);
+            Assert.True(fileSystem.WriteFile(file, new byte[] { 9 }));
+            Assert.Equal(new byte[] { 9 }, fileSystem.ReadByteArray(file, 100));
+            var text = Path.Combine(directory, "text.txt");
+            fileSystem.SaveFile(text, "Касса Пробы");
+            Assert.Equal("Касса Пробы", fileSystem.ReadFile(text));
+            fileSystem.DeleteFile(text);
             Assert.Single(fileSystem.GetFiles(directory, "*.bin"));
             Assert.False(fileSystem.WriteFile(Path.Combine(directory, "missing", "x.bin"), new byte[1]));
 

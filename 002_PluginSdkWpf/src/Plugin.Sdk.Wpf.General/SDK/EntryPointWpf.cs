@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Disposables;
 using System.Windows;
 using System.Windows.Threading;
 using Autofac;
@@ -32,7 +33,14 @@ public abstract class EntryPointWpf<TFrontPlugin, TGeneralConstantsService> : Ba
             .SetContainerToLocator(PluginContext.SetContainer)
             .SetReactiveLifetimeScope();
 
+        var startsApplication = Application.Current is null;
         Application.Current.Initialize();
+        if (startsApplication)
+        {
+            // Завершаем приложение WPF, запущенное SDK, вместе с плагином
+            Subscription.Add(Disposable.Create(Application.Current, ViewExtensions.Shutdown));
+        }
+
         Application.Current.Dispatcher.Invoke(() => container.Resolve<Plugin.Sdk.Wpf.Services.ResourceService>().SetTheme(Application.Current.Resources));
 
         // Логируем конфигурацию мониторов при старте

@@ -63,9 +63,9 @@ namespace TerminalService.Sdk.Services
         public string ReadFile(string filePath)
         {
             using (FileStream fs = File.Open(filePath, FileMode.Open))
-            using (BinaryReader reader = new BinaryReader(fs, Encoding.UTF8, false))
+            using (StreamReader reader = new StreamReader(fs, Encoding.UTF8))
             {
-                return reader.ReadString();
+                return reader.ReadToEnd();
             }
         }
 
@@ -73,7 +73,7 @@ namespace TerminalService.Sdk.Services
         {
             try
             {
-                using (FileStream fs = File.Open(filePath, FileMode.OpenOrCreate))
+                using (FileStream fs = File.Open(filePath, FileMode.Create))
                 using (BinaryWriter writer = new BinaryWriter(fs, Encoding.UTF8, false))
                 {
                     writer.Write(data);
