@@ -19,7 +19,7 @@ namespace Plugin.Sdk.Tests.TerminalServiceSdk
         public async Task ConfigUpdateFromCloud_ReachesTypedAndDiffSubscribers()
         {
             var (service, _, _) = CreateTerminalService(UniqueKey("config"));
-            var current = new ScreenConfig { Title = "local", Columns = 2 };
+            var current = new ScreenConfig { Title = "local", Columns = null };
             ScreenConfig typed = null;
             ScreenConfig diffed = null;
             service.SubscribeUpdateConfiguration<ScreenConfig>(config => typed = config);

@@ -36,6 +36,10 @@ namespace Plugin.Sdk.Tests.TerminalServiceSdk
         public void DeviceGuid_IsCreatedOnce_AndReadFromContext()
         {
             Assert.Equal(Guid.Empty, _deviceService.TryReadDeviceGuidFromContext());
+            Directory.CreateDirectory(ContextFile);
+            var unsaved = _deviceService.TryGetDeviceGuid();
+            Directory.Delete(ContextFile);
+            Assert.Equal(Guid.Empty, unsaved);
 
             var created = _deviceService.TryGetDeviceGuid();
 

@@ -12,7 +12,7 @@ public static class DirectoryHelper
     public static void ClearReadOnlyDeep(DirectoryInfo parentDirectory)
     {
         ClearReadOnly(parentDirectory);
-        parentDirectory.GetDirectories().ToList().ForEach(ClearReadOnly);
+        parentDirectory.GetDirectories().ToList().ForEach(ClearReadOnlyDeep);
     }
 
     private static void ClearReadOnly(DirectoryInfo parentDirectory)
@@ -55,13 +55,14 @@ public static class DirectoryHelper
     private static void SetFullAccessRights(string directoryPath)
     {
         var dirInfo = Directory.GetAccessControl(directoryPath);
+        var currentUser = WindowsIdentity.GetCurrent().User;
         var currentSecurity = dirInfo.GetAccessRules(true, true,
-            typeof(NTAccount));
+            typeof(SecurityIdentifier));
         var hasFullAccess = false;
         foreach (FileSystemAccessRule rule in currentSecurity)
             if (rule.AccessControlType == AccessControlType.Allow &&
                 rule.FileSystemRights.HasFlag(FileSystemRights.FullControl) &&
-                rule.IdentityReference.Value == "Everyone")
+                rule.IdentityReference == currentUser)
             {
                 hasFullAccess = true;
                 break;
@@ -69,8 +70,7 @@ public static class DirectoryHelper
 
         if (!hasFullAccess)
         {
-            var everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-            dirInfo.AddAccessRule(new FileSystemAccessRule(everyone, FileSystemRights.FullControl,
+            dirInfo.AddAccessRule(new FileSystemAccessRule(currentUser, FileSystemRights.FullControl,
                 InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                 PropagationFlags.None, AccessControlType.Allow));
             Directory.SetAccessControl(directoryPath, dirInfo);

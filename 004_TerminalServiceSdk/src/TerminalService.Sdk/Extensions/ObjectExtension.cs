@@ -39,7 +39,7 @@ public static class ObjectExtension
                     var defaultValue = (ValueType)null;
                     var currentValue = propertyForChange?.GetValue(config);
                     var newValue = propertyInfoNew.GetValue(newConfig);
-                    if (currentValue != newValue && !Equals(currentValue, defaultValue))
+                    if (currentValue != newValue && !Equals(newValue, defaultValue))
                         propertyForChange?.SetValue(config, Convert.ChangeType(newValue, propertyType));
                 }
             }
@@ -137,8 +137,9 @@ public static class ObjectExtension
 
             return config;
         }
-        catch
+        catch (Exception e)
         {
+            Log.Warning(e, "[{Method}] is failed for {Key}: {ExMessage}", nameof(ApplyDiffValue), newValue.Key, e.Message);
             return config;
         }
     }

@@ -88,7 +88,8 @@ namespace TerminalService.Sdk.Services
         {
             try
             {
-                using (var mUserCollection = new ManagementClass(Win32Class.Process.Value).GetInstances()
+                using (var mClass = new ManagementClass(Win32Class.Process.Value))
+                using (var mUserCollection = mClass.GetInstances()
                                ?? throw new NullReferenceException($"Management object from class [{Win32Class.Process.Value}] not found"))
                 {
                     return mUserCollection.Count > 0;
@@ -130,8 +131,7 @@ namespace TerminalService.Sdk.Services
                 DirectoryHelper.TryCreateDirectoryWithFullAccess(
                     DataStoragePath,
                     _logger);
-                _fileSystemService.WriteFile(ContextFile, deviceGuid.ToByteArray());
-                return deviceGuid;
+                return _fileSystemService.WriteFile(ContextFile, deviceGuid.ToByteArray()) ? deviceGuid : Guid.Empty;
             }
             catch (Exception e)
             {
@@ -208,8 +208,9 @@ namespace TerminalService.Sdk.Services
         {
             var childEntity = Activator.CreateInstance(type);
             using (var managementObject = new ManagementObjectSearcher(CreateObjectQuery(device)))
+            using (var collection = managementObject.Get())
             {
-                using (var collectionObject = managementObject.Get().OfType<ManagementObject>().FirstOrDefault())
+                using (var collectionObject = collection.OfType<ManagementObject>().FirstOrDefault())
                 {
                     if (collectionObject == null)
                     {

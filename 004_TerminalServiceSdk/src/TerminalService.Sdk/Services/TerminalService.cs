@@ -254,6 +254,7 @@ namespace TerminalService.Sdk.Services
             {
                 _isHttpOnlyConnected = false;
                 _logger.Error($"[RabbitMQ] Ошибка подключения: {ex.Message}");
+                RabbitMqDisconnect();
             }
         }
 
