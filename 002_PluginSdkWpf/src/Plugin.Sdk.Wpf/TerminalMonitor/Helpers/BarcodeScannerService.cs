@@ -213,14 +213,14 @@ namespace Plugin.Sdk.Wpf.Helpers
                     if (modifierKeys == ModifierKeys.Shift) { return converter.ConvertToInvariantString(key).ToUpper(); }
                     return converter.ConvertToInvariantString(key);
                 case Key.OemMinus:
-                    if (modifierKeys == ModifierKeys.Shift) { return converter.ConvertToInvariantString(key).ToUpper(); }
-                    return converter.ConvertToInvariantString(key);
+                    if (modifierKeys == ModifierKeys.Shift) { return "_"; }
+                    return "-";
                 case Key.Oem4:
-                    if (modifierKeys == ModifierKeys.Shift) { return converter.ConvertToInvariantString(key).ToUpper(); }
-                    return converter.ConvertToInvariantString(key);
+                    if (modifierKeys == ModifierKeys.Shift) { return "{"; }
+                    return "[";
                 case Key.Oem6:
-                    if (modifierKeys == ModifierKeys.Shift) { return converter.ConvertToInvariantString(key).ToUpper(); }
-                    return converter.ConvertToInvariantString(key);
+                    if (modifierKeys == ModifierKeys.Shift) { return "}"; }
+                    return "]";
                 case Key.Multiply:
                     return "*";
                 case Key.Add:
@@ -228,9 +228,9 @@ namespace Plugin.Sdk.Wpf.Helpers
                 case Key.Subtract:
                     return "-";
                 case Key.Decimal:
-                    return "^";
+                    return ".";
                 case Key.Divide:
-                    return ":";
+                    return "/";
                 case Key.Oem1:
                     return ":";
                 case Key.OemPlus:

@@ -466,7 +466,8 @@ namespace Plugin.Sdk.Wpf.Services
 
 		private bool ShouldSuppressWedge(DateTime nowUtc)
 		{
-			if (!_suppressWedgeWhenRawActive || _lastRawCharTimeUtc == DateTime.MinValue)
+			// A device picked by the fallback (no matcher configured) may be the ordinary keyboard: its typing is not suppressed.
+			if (!_suppressWedgeWhenRawActive || _configuredDeviceMatchers.Length == 0 || _lastRawCharTimeUtc == DateTime.MinValue)
 			{
 				return false;
 			}
