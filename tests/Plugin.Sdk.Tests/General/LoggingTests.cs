@@ -51,11 +51,13 @@ namespace Plugin.Sdk.Tests.General
             logger.Debug("details");
             logger.Warning("warning {Marker}", marker);
             logger.Error(new InvalidOperationException("boom"), "error {Marker}", marker);
+            logger.ForContext(typeof(LoggingTests)).Information("typed");
 
-            Assert.StartsWith("warn:", host[0]);
+            Assert.Matches("^warn:\\[[0-9a-f]{6}\\] hidden", host[0]);
             Assert.Matches("^info:\\[[0-9a-f]{6}\\] hello \"Anna\"$", host[1]);
             Assert.Matches("^debug:\\[DEBUG\\] \\[[0-9a-f]{6}\\] details$", host[2]);
             Assert.EndsWith($"error \"{marker}\":boom", host[4]);
+            Assert.Matches("^info:\\[[0-9a-f]{6}\\] typed$", host[5]);
 
             var error = SentryEvent($"error \\\"{marker}\\\"");
             Assert.Equal("error", (string)error["level"]);

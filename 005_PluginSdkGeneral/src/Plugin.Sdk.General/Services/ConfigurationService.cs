@@ -118,7 +118,7 @@ namespace Plugin.Sdk.Services
             }
             catch (Exception e)
             {
-                Logger?.Information(e, "An error occurred while saving the config: {ErrorMessage}", e.Message);
+                Logger?.Error(e, "An error occurred while saving the config: {ErrorMessage}", e.Message);
             }
         }
         

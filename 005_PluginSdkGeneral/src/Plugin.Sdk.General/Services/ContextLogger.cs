@@ -203,15 +203,15 @@ namespace Plugin.Sdk.Services
 
         public ILogger ForContext<T>() => new ContextLogger(_logger.ForContext<T>(), typeof(T), _instanceId);
 
-        public ILogger ForContext(ILogEventEnricher enricher) => _logger.ForContext(enricher);
+        public ILogger ForContext(ILogEventEnricher enricher) => new ContextLogger(_logger.ForContext(enricher), _type, _instanceId);
 
-        public ILogger ForContext(IEnumerable<ILogEventEnricher> enrichers) => _logger.ForContext(enrichers);
+        public ILogger ForContext(IEnumerable<ILogEventEnricher> enrichers) => new ContextLogger(_logger.ForContext(enrichers), _type, _instanceId);
 
         public ILogger ForContext(string propertyName, 
             object value, 
-            bool destructureObjects = false) => _logger.ForContext(propertyName, value, destructureObjects);
+            bool destructureObjects = false) => new ContextLogger(_logger.ForContext(propertyName, value, destructureObjects), _type, _instanceId);
 
-        public ILogger ForContext(Type source) => _logger.ForContext(source);
+        public ILogger ForContext(Type source) => new ContextLogger(_logger.ForContext(source), source, _instanceId);
 
         public void Information(string messageTemplate) => _logger.Information(GetPrefix() + messageTemplate);
 

@@ -38,7 +38,14 @@ public abstract class RemoteConfigurationService<TConfig> : ConfigurationService
             // Асинхронный запуск задачи обновления
             var backgroundTask = Task.Run(async () =>
             {
-                await _terminalService.UpdateConfigAsync(config);
+                try
+                {
+                    await _terminalService.UpdateConfigAsync(config);
+                }
+                catch (Exception e)
+                {
+                    Logger?.Error(e, e.Message);
+                }
             });
         }
         catch (Exception ex)

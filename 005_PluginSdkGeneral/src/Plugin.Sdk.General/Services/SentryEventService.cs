@@ -53,7 +53,7 @@ public sealed class SentryEventService : ISentryEventService
             @event.Platform = null;
             @event.Logger = null;
             @event.ServerName = null;
-            @event.Environment = null;
+            @event.Environment = options.Environment;
 
             // 3) HTTP-запрос (если вдруг ставится автоматически)
             @event.Request = null;
