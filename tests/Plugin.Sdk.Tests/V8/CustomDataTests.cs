@@ -21,6 +21,7 @@ namespace Plugin.Sdk.Tests.V8
             service.SetCustomData("sliding", "s", order, new CacheExpirationOptions { CacheExpiration = second, UseSlidingExpiration = true });
             service.SetCustomData("long", "l", cacheExpiration: new CacheExpirationOptions { CacheExpiration = TimeSpan.FromHours(1) });
             host.Operations.AddOrUpdateCustomData("foreign", "not our format");
+            host.Operations.AddOrUpdateCustomData("foreign-json", "{\"table\":5}");
 
             // Чтения продлевают скользящий срок, абсолютный истекает
             for (var i = 0; i < 5; i++)
@@ -39,6 +40,7 @@ namespace Plugin.Sdk.Tests.V8
             Assert.Equal("l", service.TryGetCustomData("long"));
             Assert.Equal("not our format", host.Operations.TryGetCustomData("foreign"));
             Assert.Null(service.TryGetCustomData("foreign"));
+            Assert.Equal("{\"table\":5}", host.Operations.TryGetCustomData("foreign-json"));
 
             host.Operations.ClearCustomData(host.Notifications);
             Assert.Empty(host.Operations.GetAllCustomData());

@@ -490,6 +490,7 @@ namespace Plugin.Sdk.Services
             public string Value { get; }
             public DateTime CreatedAt { get; set; }
             public DateTime LastAccessedAt { get; set; }
+            [JsonProperty(Required = Required.Always)]
             public TimeSpan Expiration { get; set; }
             public bool UseSlidingExpiration { get; set; }
         }
