@@ -5,8 +5,8 @@ public static class PluginContext
 {
     public static IContainer Container { get; private set; }
 
-    public static void SetContainer(IContainer сontainer)
+    public static void SetContainer(IContainer container)
     {
-        Container = сontainer;
+        Container = container;
     }
 }
