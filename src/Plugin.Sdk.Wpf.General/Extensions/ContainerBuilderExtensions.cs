@@ -14,7 +14,6 @@ using Plugin.Sdk.Wpf.Services;
 using Plugin.Sdk.Wpf.ViewModels;
 using Plugin.Sdk.Wpf.Views;
 
-using AssemblyExtensions = System.Reflection.Assembly;
 using Type = System.Type;
 using ResourceService = Plugin.Sdk.Wpf.Services.ResourceService;
 using DialogService = Plugin.Sdk.Wpf.Services.DialogService;
@@ -25,7 +24,7 @@ namespace Plugin.Sdk.Wpf.Extensions
 {
     public static class ContainerBuilderExtensions
     {
-        public static ContainerBuilder RegisterResourceServices(this ContainerBuilder builder, AssemblyExtensions assembly)
+        public static ContainerBuilder RegisterResourceServices(this ContainerBuilder builder, Assembly assembly)
         {
             builder.RegisterType<SimpleResourceService>().As<ResourceService>().SingleInstance();
 
@@ -46,7 +45,7 @@ namespace Plugin.Sdk.Wpf.Extensions
             return builder;
         }
 
-        public static ContainerBuilder RegisterScreens(this ContainerBuilder builder, AssemblyExtensions assembly)
+        public static ContainerBuilder RegisterScreens(this ContainerBuilder builder, Assembly assembly)
         {
             builder.RegisterType<AppRouterScreen>();
             builder.RegisterType<DialogNotifyService>().As<IDialogNotifyService>().SingleInstance();
@@ -55,7 +54,7 @@ namespace Plugin.Sdk.Wpf.Extensions
 
             builder.RegisterResourceServices(assembly);
 
-            RegisterAssemblyScreens(builder, AssemblyExtensions.GetAssembly(typeof(DialogService)));
+            RegisterAssemblyScreens(builder, Assembly.GetAssembly(typeof(DialogService)));
             RegisterAssemblyScreens(builder, assembly);
             
             var dependencyResolver = builder.UseAutofacDependencyResolver();
@@ -65,7 +64,7 @@ namespace Plugin.Sdk.Wpf.Extensions
             return builder;
         }
 
-        private static void RegisterAssemblyScreens(this ContainerBuilder builder, AssemblyExtensions assembly)
+        private static void RegisterAssemblyScreens(this ContainerBuilder builder, Assembly assembly)
         {
             builder.RegisterAssemblyTypes(assembly).Where(type => type.Name.EndsWith("ViewModel"));
 
