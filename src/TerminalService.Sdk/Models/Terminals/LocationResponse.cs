@@ -17,7 +17,7 @@ public class LocationResponse
     public string? Region { get; set; }
 
     [JsonProperty("regionName")]
-    public string? EegionName { get; set; }
+    public string? RegionName { get; set; }
 
     [JsonProperty("city")]
     public string? City { get; set; }
