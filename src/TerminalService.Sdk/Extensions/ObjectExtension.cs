@@ -36,10 +36,9 @@ public static class ObjectExtension
                 {
                     var propertyType = Nullable.GetUnderlyingType(propertyInfoNew.PropertyType) ??
                                        propertyInfoNew.PropertyType;
-                    var defaultValue = (ValueType)null;
                     var currentValue = propertyForChange?.GetValue(config);
                     var newValue = propertyInfoNew.GetValue(newConfig);
-                    if (currentValue != newValue && !Equals(newValue, defaultValue))
+                    if (currentValue != newValue && newValue is not null)
                         propertyForChange?.SetValue(config, Convert.ChangeType(newValue, propertyType));
                 }
             }
