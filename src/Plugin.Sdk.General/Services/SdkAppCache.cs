@@ -75,12 +75,12 @@ namespace Plugin.Sdk.Services
 
         public bool TryGetValue<T>(string key, out T value)
         {
-            var t = _cache.TryGetValue(key, out value);
+            var found = _cache.TryGetValue(key, out value);
 
             _logger.Information("Cache TRY_GET_VALUE - Key: {Key}, Type: {Type}, Found: {Found}", key, typeof(T).Name,
-                t);
+                found);
 
-            return t;
+            return found;
         }
     }
 }
