@@ -28,8 +28,8 @@ public static class PhoneHelper
     public static string GetPhoneCode(CultureInfo uICulture)
     {
         var regionInfo = new RegionInfo(uICulture.Name);
-        var callingCode = Countries.FirstOrDefault(item => item.Iso2.Equals(regionInfo.TwoLetterISORegionName, StringComparison.OrdinalIgnoreCase));
-        return callingCode.CallingCode ?? "1";
+        var country = Countries.FirstOrDefault(item => item.Iso2.Equals(regionInfo.TwoLetterISORegionName, StringComparison.OrdinalIgnoreCase));
+        return country.CallingCode ?? "1";
     }
 
     public static CountryPhoneEntry[] Countries { get; } = CountryPhoneCatalog.All;
