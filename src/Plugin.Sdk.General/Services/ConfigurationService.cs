@@ -77,8 +77,7 @@ namespace Plugin.Sdk.Services
             var result = default(TConfig);
             try
             {
-                var filePath = string.Empty;
-                filePath = GetConfigFilePath();
+                var filePath = GetConfigFilePath();
                 
                 if (File.Exists(filePath))
                     return result = GetConfigAsObject(File.ReadAllText(filePath));

@@ -36,7 +36,7 @@ public abstract class RemoteConfigurationService<TConfig> : ConfigurationService
             base.Save(config);
 
             // Асинхронный запуск задачи обновления
-            var backgroundTask = Task.Run(async () =>
+            Task.Run(async () =>
             {
                 try
                 {
