@@ -48,7 +48,7 @@ namespace Plugin.Sdk.Tests.General
             await terminalService.ConnectWithMqAsync();
 
             await terminalService.Client.UpdateConfigAsync(new ScreenSettings { Title = "from cloud", Columns = 5 });
-            Eventually(() => File.Exists(file) && JsonConvert.DeserializeObject<ScreenSettings>(File.ReadAllText(file)).Title == "from cloud", "pushed config saved");
+            Eventually(() => File.Exists(file) && JsonConvert.DeserializeObject<ScreenSettings>(File.ReadAllText(file))?.Title == "from cloud", "pushed config saved");
             Assert.Equal(5, service.Get().Columns);
 
             service.Save(new ScreenSettings { Title = "local", Columns = 2 });
