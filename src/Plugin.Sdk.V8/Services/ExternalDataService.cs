@@ -96,7 +96,7 @@ namespace Plugin.Sdk.Services
         private readonly Serilog.ILogger _logger;
         private readonly List<RetryOrderData> _retryQueue;
         private readonly Timer _retryTimer;
-        private readonly Timer _customDataExpiratonTimer;
+        private readonly Timer _customDataExpirationTimer;
         private readonly object _externalDataLock = new object();
         private readonly object _customDataLock = new object();
         #endregion
@@ -129,7 +129,7 @@ namespace Plugin.Sdk.Services
             // Каждую секунду проверяем не был ли закрыт заказ, и нужно ли удалять данные 
             _retryTimer = new Timer(RetryChangeExternalData, null, TimeSpan.Zero, TimeSpan.FromSeconds(1));
             // Каждые 2 часа проверим может ли данные в CustomData быть уничтожены 
-            _customDataExpiratonTimer = new Timer(CustomDataExpirationCheck, null, TimeSpan.Zero, TimeSpan.FromMinutes(120));
+            _customDataExpirationTimer = new Timer(CustomDataExpirationCheck, null, TimeSpan.Zero, TimeSpan.FromMinutes(120));
             // Подписываемся на событие, которое срабатывает, когда iiko хочет удалить кастомные данные
             _customDataCleanerSub = notificationService.BeforeCustomDataClear.Subscribe(OnCleanCustomData);
         }
@@ -571,7 +571,7 @@ namespace Plugin.Sdk.Services
         public void Dispose()
         {
             _retryTimer?.Dispose();
-            _customDataExpiratonTimer?.Dispose();
+            _customDataExpirationTimer?.Dispose();
             _customDataCleanerSub?.Dispose();
         }
         #endregion
